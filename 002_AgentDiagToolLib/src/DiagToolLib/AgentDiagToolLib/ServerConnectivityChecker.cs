@@ -94,7 +94,7 @@ namespace AgentDiagToolLib
                             var response = webResponse.StatusCode;
                             var errorContainer = new ServerResponseContainer { ErrorCode = (int)response };
                             webResponse.Close();
-                            var propertyContainer = new PropertyContainer(title) { Value = response, Message = errorContainer, State = response == HttpStatusCode.OK ? States.Good : States.Bad };
+                            var propertyContainer = new PropertyContainer(title) { Value = response, Message = response == HttpStatusCode.OK ? null : errorContainer, State = response == HttpStatusCode.OK ? States.Good : States.Bad };
                             if (propertyContainer.State == States.Bad)
                             {
                                 filesState.State = States.Bad;

@@ -1,0 +1,8 @@
+namespace WSUSDiagAgentLib.Containers
+{
+    public enum States
+    {
+        Good,
+        Bad
+    }
+}

@@ -1,0 +1,9 @@
+namespace WSUSDiagAgentLib
+{
+    public enum RunState
+    {
+        Running,
+        Canceled,
+        Finished
+    }
+}

@@ -1,0 +1,10 @@
+namespace WSUSDiagAgentLib
+{
+    public enum Steps
+    {
+        None,
+        MachineCheck,
+        ConfingCheck,
+        ServerCheck
+    }
+}
