@@ -33,7 +33,7 @@ namespace WSUSDiagAgentConsole
 
         private static string[] defaultArgs = new string[] { "/filename", "/proxy-host", "/proxy-user", "/proxy-password", "?" };
 
-        private static Steps curentStep = Steps.NotStarted;
+        private static Steps curentStep = Steps.None;
 
         private static void Main(string[] args)
         {
@@ -131,7 +131,7 @@ namespace WSUSDiagAgentConsole
                 Logger.Log.Debug(string.Format("Export to file: {0}", fileName));
 
                 string exportFailed = string.Empty;
-                ExportHelper.ExportToTxt(fileName, LongApplicationName, _controller, ExportStepTypes.StepsSPE, out exportFailed);
+                ExportHelper.ExportToTxt(fileName, LongApplicationName, _controller, ExportStepTypes.MachineStatus | ExportStepTypes.ConfigurationStatus | ExportStepTypes.ConectivityStatus, out exportFailed);
 
                 if (!string.IsNullOrEmpty(exportFailed))
                 {
@@ -155,15 +155,15 @@ namespace WSUSDiagAgentConsole
             {
                 string description = string.Empty;
 
-                if (step == Steps.GatheringMachineInfo)
+                if (step == Steps.MachineCheck)
                 {
                     description = ExportHelper.GetReadableStepString(_controller.MachineStates);
                 }
-                if (step == Steps.GatheringWSUSServerFilesInfo)
+                if (step == Steps.ServerCheck)
                 {
                     description = ExportHelper.GetReadableStepString(_controller.ServerFilesStates);
                 }
-                if (step == Steps.GatheringWSUSServerConfiguration)
+                if (step == Steps.ConfingCheck)
                 {
                     description = ExportHelper.GetReadableStepString(_controller.ConfigurationStates);
                 }
@@ -174,21 +174,21 @@ namespace WSUSDiagAgentConsole
                 curentStep = step;
             }
 
-            if (step == Steps.GatheringMachineInfo && _controller.MachineStates.Properties.Count > 0)
+            if (step == Steps.MachineCheck && _controller.MachineStates.Properties.Count > 0)
             {
                 PropertyContainer lastProperty = _controller.MachineStates.Properties[_controller.MachineStates.Properties.Count - 1];
                 var resultString = ExportHelper.GetReadablePropertyString(lastProperty);
                 Console.WriteLine(resultString);
             }
 
-            if (step == Steps.GatheringWSUSServerFilesInfo && _controller.ServerFilesStates.Properties.Count > 0)
+            if (step == Steps.ServerCheck && _controller.ServerFilesStates.Properties.Count > 0)
             {
                 PropertyContainer lastProperty = _controller.ServerFilesStates.Properties[_controller.ServerFilesStates.Properties.Count - 1];
                 var resultString = ExportHelper.GetReadablePropertyString(lastProperty);
                 Console.WriteLine(resultString);
             }
 
-            if (step == Steps.GatheringWSUSServerConfiguration && _controller.ConfigurationStates.Properties.Count > 0)
+            if (step == Steps.ConfingCheck && _controller.ConfigurationStates.Properties.Count > 0)
             {
 
                 PropertyContainer lastProperty = _controller.ConfigurationStates.Properties[_controller.ConfigurationStates.Properties.Count - 1];
@@ -196,13 +196,13 @@ namespace WSUSDiagAgentConsole
                 Console.WriteLine(resultString);
             }
 
-            if (state == RunState.Cancelled)
+            if (state == RunState.Canceled)
             {
                 Console.WriteLine();
                 Console.WriteLine("Cancelled");
             }
 
-            if (state == RunState.Completed)
+            if (state == RunState.Finished)
             {
                 Console.WriteLine();
                 Console.WriteLine("Diagnostic complete");
