@@ -14,9 +14,9 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Navigation;
-using ValteMex.FreeTools.Logging;
-using WSUSDiagAgent.Annotations;
+using SolarWinds.FreeTools.Logging;
 using WSUSDiagAgent.Controls;
+using WSUSDiagAgent.Utilities;
 using WSUSDiagAgentLib;
 using WSUSDiagAgentLib.Containers;
 
@@ -859,7 +859,7 @@ namespace WSUSDiagAgent
 			if (_cancel && _controller.State == RunState.Running)
 			{
 				_cancel = false;
-				_controller.State = RunState.Canceling;
+				_controller.State = RunState.Canceled;
 				StartButtonText.Text = "Canceling";
 				StartButton.IsEnabled = false;
 				imgConnectionProgress.Visibility = Visibility.Visible;
@@ -903,13 +903,13 @@ namespace WSUSDiagAgent
 							  {
 								  RefreshTitles();
 
-								  if (step == Steps.Machine)
+								  if (step == Steps.MachineCheck)
 									  AddProperty(_controller.MachineStates.Properties, MachineState);
 
-								  if (step == Steps.Configuration)
+								  if (step == Steps.ConfingCheck)
 									  AddProperty(_controller.ConfigurationStates.Properties, ConfigurationState);
 
-								  if (step == Steps.Server)
+								  if (step == Steps.ServerCheck)
 									  AddProperty(_controller.ServerFilesStates.Properties, ConnectivityState);
 
 								  if (state != RunState.Running)

@@ -89,15 +89,15 @@ namespace WSUSDiagAgent.Controls
 			{
 				if (cbMachine.IsChecked == true)
 				{
-					colomns |= WSUSDiagAgentLib.ExportStepTypes.Machine;
+					colomns |= WSUSDiagAgentLib.ExportStepTypes.MachineStatus;
 				}
 				if (cbConfiguration.IsChecked == true)
 				{
-					colomns |= WSUSDiagAgentLib.ExportStepTypes.Configuration;
+					colomns |= WSUSDiagAgentLib.ExportStepTypes.ConfigurationStatus;
 				}
 				if (cbConnectivity.IsChecked == true)
 				{
-					colomns |= WSUSDiagAgentLib.ExportStepTypes.Connectivity;
+					colomns |= WSUSDiagAgentLib.ExportStepTypes.ConectivityStatus;
 				}
 
 				if (cbMachine.IsChecked == false && cbConfiguration.IsChecked == false && cbConnectivity.IsChecked == false)
@@ -110,7 +110,7 @@ namespace WSUSDiagAgent.Controls
 			}
 			else if (rbExportAll.IsChecked == true)
 			{
-				colomns = (WSUSDiagAgentLib.ExportStepTypes.Machine | WSUSDiagAgentLib.ExportStepTypes.Configuration | WSUSDiagAgentLib.ExportStepTypes.Connectivity);
+				colomns = (WSUSDiagAgentLib.ExportStepTypes.MachineStatus | WSUSDiagAgentLib.ExportStepTypes.ConfigurationStatus | WSUSDiagAgentLib.ExportStepTypes.ConectivityStatus);
 			}			
 
 			return true;

@@ -9,7 +9,6 @@ using System.Runtime.Remoting.Channels.Ipc;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
-using DiagnosticToolLib.Downline;
 using Microsoft.Win32;
 using SolarWinds.FreeTools.Logging;
 using WSUSDiagAgent.Properties;
