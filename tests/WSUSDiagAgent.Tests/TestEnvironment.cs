@@ -1,0 +1,71 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Microsoft.Win32;
+using WsusServer;
+using Xunit;
+
+// the tests share the registry, the descriptions file and the console's state
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace WSUSDiagAgent.Tests
+{
+    /// <summary>
+    /// A Mono registry of the tests' own, and WSUS stand-ins on this machine.
+    /// </summary>
+    internal static class TestEnvironment
+    {
+        private const string PolicyKey = @"SOFTWARE\Policies\Microsoft\Windows\WindowsUpdate";
+
+        static TestEnvironment()
+        {
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "registry"));
+        }
+
+        public static string StandInFiles
+        {
+            get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "files"); }
+        }
+
+        public static void SetPolicy(string wuServer, string wuStatusServer, int? useWUServer = 1, int? noAutoUpdate = 0)
+        {
+            Registry.LocalMachine.DeleteSubKeyTree(PolicyKey, false);
+            using (var key = Registry.LocalMachine.CreateSubKey(PolicyKey))
+            using (var au = key.CreateSubKey("AU"))
+            {
+                key.SetValue("WUServer", wuServer);
+                key.SetValue("WUStatusServer", wuStatusServer);
+                au.SetValue("AUOptions", 4, RegistryValueKind.DWord);
+                if (useWUServer.HasValue)
+                {
+                    au.SetValue("UseWUServer", useWUServer.Value, RegistryValueKind.DWord);
+                }
+                if (noAutoUpdate.HasValue)
+                {
+                    au.SetValue("NoAutoUpdate", noAutoUpdate.Value, RegistryValueKind.DWord);
+                }
+            }
+        }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// A WSUS stand-in on a free port that serves the stand-in's files; the policy names it as the server.
+        /// </summary>
+        public static WsusStandIn StartConfiguredServer()
+        {
+            var port = FreePort();
+            var address = string.Format("http://localhost:{0}", port);
+            SetPolicy(address, address);
+            return new WsusStandIn(port, StandInFiles);
+        }
+    }
+}
