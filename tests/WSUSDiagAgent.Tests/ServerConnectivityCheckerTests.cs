@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -86,12 +87,12 @@ namespace WSUSDiagAgent.Tests
                         while (!string.IsNullOrEmpty(reader.ReadLine()))
                         {
                         }
-                        var answer = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
+                        var answer = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 0\r\nConnection: close\r\nProxy-Connection: close\r\n\r\n");
                         stream.Write(answer, 0, answer.Length);
                     }
                 }
             }
-            catch (SocketException)
+            catch (Exception)
             {
                 // the proxy was stopped
             }
