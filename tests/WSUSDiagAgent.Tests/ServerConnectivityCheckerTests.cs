@@ -31,10 +31,11 @@ namespace WSUSDiagAgent.Tests
             using (new WsusStandIn(80, emptyFolder))
             using (new WsusStandIn(8530, TestEnvironment.StandInFiles))
             {
-                var files = FilesAvailable("http://localhost").ServerFilesStates.Properties;
+                var filesState = FilesAvailable("http://localhost").ServerFilesStates;
 
-                Assert.Equal(5, files.Count);
-                Assert.All(files, file => Assert.Equal(States.Good, file.State));
+                Assert.Equal(5, filesState.Properties.Count);
+                Assert.All(filesState.Properties, file => Assert.Equal(States.Good, file.State));
+                Assert.Equal(States.Good, filesState.State);
             }
         }
 

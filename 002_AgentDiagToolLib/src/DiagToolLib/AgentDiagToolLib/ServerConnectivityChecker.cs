@@ -125,9 +125,9 @@ namespace AgentDiagToolLib
                             }
                             var errorContainer = new ServerResponseContainer { ErrorCode = (int)badResponse.StatusCode, ErrorMessage = ex.Message };
                             var propertyContainer = new PropertyContainer(title) { Value = string.Format("Error: {0}", badResponse.StatusCode), Message = errorContainer, State = States.Bad };
-                            filesState.State = States.Bad;
                             if (!doTry)
                             {
+                                filesState.State = States.Bad;
                                 filesState.Add(propertyContainer);
                                 callback(Steps.ServerCheck, RunState.Running);
                             }
@@ -173,6 +173,10 @@ namespace AgentDiagToolLib
                                 filesState.Add(propertyContainer);
                                 callback(Steps.ServerCheck, RunState.Running);
                             }
+                        }
+                        if (badResponse != null)
+                        {
+                            badResponse.Close();
                         }
                         Logger.Log.Error(ex);
                     }
