@@ -1,7 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading.Tasks;
 using WSUSDiagAgentConsole;
+using WSUSDiagAgentLib;
 using Xunit;
 
 namespace WSUSDiagAgent.Tests
@@ -15,7 +20,9 @@ namespace WSUSDiagAgent.Tests
             Console.SetOut(output);
             try
             {
-                ConsoleEngine.StartDiagnostic(new List<string>(args));
+                // the descriptions file counts as downloaded today, so the program asks for no new one
+                XMLHelper.LastUpdatedDate = DateTime.Now;
+                typeof(ConsoleEngine).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { args });
             }
             finally
             {
@@ -45,6 +52,22 @@ namespace WSUSDiagAgent.Tests
             Assert.Contains("WSUS Server Connectivity", lines);
             Assert.Contains("  WUServer and WUStatusServer are identical:         Yes ", lines);
             Assert.StartsWith("  iuident.cab:", lines[lines.Length - 1]);
+        }
+
+        [Fact]
+        public async Task ProxyGetsTheUserAndPasswordAsTyped()
+        {
+            var proxy = new TcpListener(IPAddress.Loopback, 0);
+            proxy.Start();
+            var requests = new List<string>();
+            var serving = Task.Run(() => TestEnvironment.AnswerAsProxy(proxy, requests, "Admin:Secret"));
+            TestEnvironment.SetPolicy("http://wsus.example", "http://wsus.example");
+
+            StartDiagnostic("/proxy-host:http://127.0.0.1:" + ((IPEndPoint)proxy.LocalEndpoint).Port, "/proxy-user:Admin", "/proxy-password:Secret");
+            proxy.Stop();
+            await serving;
+
+            Assert.Equal(4, requests.Count);
         }
 
         [Fact]

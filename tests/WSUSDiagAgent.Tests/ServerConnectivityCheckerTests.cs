@@ -63,7 +63,7 @@ namespace WSUSDiagAgent.Tests
             var proxy = new TcpListener(IPAddress.Loopback, 0);
             proxy.Start();
             var requests = new List<string>();
-            var serving = Task.Run(() => AnswerAsProxy(proxy, requests));
+            var serving = Task.Run(() => TestEnvironment.AnswerAsProxy(proxy, requests));
 
             var files = FilesAvailable("http://wsus.example", new WebProxy("http://127.0.0.1:" + ((IPEndPoint)proxy.LocalEndpoint).Port)).ServerFilesStates.Properties;
             proxy.Stop();
@@ -72,31 +72,6 @@ namespace WSUSDiagAgent.Tests
             Assert.Contains("GET http://wsus.example/selfupdate/iuident.cab HTTP/1.1", requests);
             Assert.Equal(4, requests.Count);
             Assert.All(files.Skip(1), file => Assert.Equal(States.Good, file.State));
-        }
-
-        private static void AnswerAsProxy(TcpListener proxy, List<string> requests)
-        {
-            try
-            {
-                while (true)
-                {
-                    using (var client = proxy.AcceptTcpClient())
-                    using (var stream = client.GetStream())
-                    {
-                        var reader = new StreamReader(stream, Encoding.ASCII);
-                        requests.Add(reader.ReadLine());
-                        while (!string.IsNullOrEmpty(reader.ReadLine()))
-                        {
-                        }
-                        var answer = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 0\r\nConnection: close\r\nProxy-Connection: close\r\n\r\n");
-                        stream.Write(answer, 0, answer.Length);
-                    }
-                }
-            }
-            catch (Exception)
-            {
-                // the proxy was stopped
-            }
         }
 
         [Fact]

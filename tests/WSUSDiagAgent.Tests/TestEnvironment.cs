@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using Microsoft.Win32;
 using WsusServer;
 using Xunit;
@@ -66,6 +68,43 @@ namespace WSUSDiagAgent.Tests
             var address = string.Format("http://localhost:{0}", port);
             SetPolicy(address, address);
             return new WsusStandIn(port, StandInFiles);
+        }
+
+        /// <summary>
+        /// A proxy that answers each request with an empty 200 and keeps its first line; with credentials, only a request
+        /// that gives them is answered so, and the others get a 407 that asks for them.
+        /// </summary>
+        public static void AnswerAsProxy(TcpListener proxy, List<string> requests, string credentials = null)
+        {
+            try
+            {
+                while (true)
+                {
+                    using (var client = proxy.AcceptTcpClient())
+                    using (var stream = client.GetStream())
+                    {
+                        var reader = new StreamReader(stream, Encoding.ASCII);
+                        var request = reader.ReadLine();
+                        var authorized = credentials == null;
+                        string header;
+                        while (!string.IsNullOrEmpty(header = reader.ReadLine()))
+                        {
+                            authorized = authorized || header == "Proxy-Authorization: Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes(credentials));
+                        }
+                        if (authorized)
+                        {
+                            requests.Add(request);
+                        }
+                        var status = authorized ? "200 OK" : "407 Proxy Authentication Required\r\nProxy-Authenticate: Basic realm=\"proxy\"";
+                        var answer = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + "\r\nContent-Length: 0\r\nConnection: close\r\nProxy-Connection: close\r\n\r\n");
+                        stream.Write(answer, 0, answer.Length);
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                // the proxy was stopped
+            }
         }
     }
 }

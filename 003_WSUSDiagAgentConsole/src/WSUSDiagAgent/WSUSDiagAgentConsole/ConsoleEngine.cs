@@ -39,7 +39,7 @@ namespace WSUSDiagAgentConsole
         {
             Logger.InitLogger();
             List<string> argsList = (from s in args
-                                     select s.ToLowerInvariant()).ToList();
+                                     select s.Contains(":") ? s.Substring(0, s.IndexOf(':')).ToLowerInvariant() + s.Substring(s.IndexOf(':')) : s.ToLowerInvariant()).ToList();
             LogArgs(argsList);
             XMLHelper.WebUrl = WSUSDiagAgentConsole.Settings.Default.WebUrl;
             Thread thread = new Thread(XMLHelper.UpdateFileIfNeeded);
