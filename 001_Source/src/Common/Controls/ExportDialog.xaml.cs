@@ -136,19 +136,19 @@ namespace WSUSDiagAgent.Controls
             string preffix = "Valtemex® Diagnostic Tool for the WSUS Agent";
 			string specResult = String.Empty;
 
-			string filePath = txFilePath.Text.Trim();
-			if (!System.IO.Path.HasExtension(filePath))
-			{
-				filePath += ".txt";
-			}
-			if (String.IsNullOrEmpty(System.IO.Path.GetDirectoryName(filePath)))
-			{
-				filePath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), filePath);
-			}
 			WSUSDiagAgentLib.ExportStepTypes colomns;
 			// First validate input
 			if (ValidateInputs(out colomns))
 			{
+				string filePath = txFilePath.Text.Trim();
+				if (!System.IO.Path.HasExtension(filePath))
+				{
+					filePath += ".txt";
+				}
+				if (String.IsNullOrEmpty(System.IO.Path.GetDirectoryName(filePath)))
+				{
+					filePath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), filePath);
+				}
 				// Then confirm possible overwrite
 				if (ConfirmRewrite(filePath))
 				{
