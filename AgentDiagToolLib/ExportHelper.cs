@@ -82,8 +82,7 @@ namespace WSUSDiagAgentLib
             {
                 emptyString.Append(' ');
             }
-            var value = string.Format("  {0}:{1}{2} {3}", prop.Title, emptyString, prop.Value, messsage);
-            return value;
+            return string.Format("  {0}:{1}{2} {3}", prop.Title, emptyString, prop.Value, messsage);
         }
 
         public static string GetReadableStepString(StepPropertiesContainer step)

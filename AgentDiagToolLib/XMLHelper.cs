@@ -33,10 +33,10 @@ namespace WSUSDiagAgentLib
         public static void GenerateDefaultFile()
         {
             var codes = new Dictionary<int, string>();
-            codes.Add(2, Properties.AppSettings.Default.InvalidURLText);
-            codes.Add(3, Properties.AppSettings.Default.CannotConnect);
-            codes.Add(4, Properties.AppSettings.Default.NameNotResolved);
-            codes.Add(1, Properties.AppSettings.Default.Timeout);
+            codes.Add((int)Codes.InvalidURL, Properties.AppSettings.Default.InvalidURLText);
+            codes.Add((int)Codes.CannotConnect, Properties.AppSettings.Default.CannotConnect);
+            codes.Add((int)Codes.NameNotResolved, Properties.AppSettings.Default.NameNotResolved);
+            codes.Add((int)Codes.Timeout, Properties.AppSettings.Default.Timeout);
             codes.Add(401, Properties.AppSettings.Default.Error401);
             codes.Add(403, Properties.AppSettings.Default.Error403);
             codes.Add(404, Properties.AppSettings.Default.Error404);
