@@ -26,8 +26,6 @@ namespace WSUSDiagAgent
         /// </summary>
         private class ArgPasser : MarshalByRefObject
         {
-            private static Action w;
-
             /// <summary>
             /// This method is called as entry point when a second instance of the application
             /// is 'launched'. It will then show/unminimize the first window as needed.

@@ -74,7 +74,7 @@ namespace WSUSDiagAgent
 				return;
 
 			_movingWindow = true;
-			_movingOffset = e.GetPosition((Window)this);
+			_movingOffset = e.GetPosition(this);
 		}
 
 		private void tbHeader_MouseMove(object sender, MouseEventArgs e)

@@ -114,13 +114,13 @@ namespace WSUSDiagAgent.Controls
 
 		private void Increment()
 		{
-			Value = Math.Min(_maximum, this.Value + (1));
+			Value = Math.Min(_maximum, this.Value + 1);
 			txtBox.SelectAll();
 		}
 
 		private void Decrement()
 		{
-			Value = Math.Max(_minimum, this.Value - (1));
+			Value = Math.Max(_minimum, this.Value - 1);
 			txtBox.SelectAll();
 		}
 
