@@ -112,11 +112,12 @@ namespace AgentDiagToolLib
                             var propertyContainer = new PropertyContainer(title) { Value = string.Format("Error: {0}", HttpStatusCode.ProxyAuthenticationRequired), Message = errorContainer, State = States.Bad };
                             if (!doTry)
                             {
+                                filesState.State = States.Bad;
                                 filesState.Add(propertyContainer);                                
                                 callback(Steps.ServerCheck, RunState.Running);
                             }
                         }
-                        if (ex.Status != WebExceptionStatus.ProxyNameResolutionFailure && ex.Status != WebExceptionStatus.ConnectFailure && ex.Status != WebExceptionStatus.NameResolutionFailure && badResponse != null)
+                        else if (ex.Status != WebExceptionStatus.ProxyNameResolutionFailure && ex.Status != WebExceptionStatus.ConnectFailure && ex.Status != WebExceptionStatus.NameResolutionFailure && badResponse != null)
                         {
                             if (badResponse.StatusCode == HttpStatusCode.NotFound && !url.Contains(":8530"))
                             {

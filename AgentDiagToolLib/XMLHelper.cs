@@ -125,12 +125,10 @@ namespace WSUSDiagAgentLib
                     descriptions.XmlResolver = null;
                     XmlNode root = null;
 
-                    StreamReader reader = new StreamReader(FilePath);
-
-                    descriptions.LoadXml(reader.ReadToEnd());
-
-                    reader.Close();
-                    reader.Dispose();
+                    using (StreamReader reader = new StreamReader(FilePath))
+                    {
+                        descriptions.LoadXml(reader.ReadToEnd());
+                    }
 
                     root = descriptions.SelectSingleNode("CodeValues");
 
@@ -156,11 +154,13 @@ namespace WSUSDiagAgentLib
         {
             try
             {
-                var webClient = new WebClient { Proxy = Proxy };
-                byte[] result = webClient.DownloadData(new Uri(WebUrl));
-                if (result != null)
+                using (var webClient = new WebClient { Proxy = Proxy ?? WebRequest.DefaultWebProxy })
                 {
-                    System.IO.File.WriteAllBytes(FilePath, result);
+                    byte[] result = webClient.DownloadData(new Uri(WebUrl));
+                    if (result != null)
+                    {
+                        System.IO.File.WriteAllBytes(FilePath, result);
+                    }
                 }
                 _successfulyLoaded = true;
                 LastUpdatedDate = DateTime.Now;

@@ -42,8 +42,6 @@ namespace WSUSDiagAgentConsole
                                      select s.Contains(":") ? s.Substring(0, s.IndexOf(':')).ToLowerInvariant() + s.Substring(s.IndexOf(':')) : s.ToLowerInvariant()).ToList();
             LogArgs(argsList);
             XMLHelper.WebUrl = WSUSDiagAgentConsole.Settings.Default.WebUrl;
-            Thread thread = new Thread(XMLHelper.UpdateFileIfNeeded);
-            thread.Start();
             StartDiagnostic(argsList);
         }
 
@@ -119,6 +117,10 @@ namespace WSUSDiagAgentConsole
                         proxy = new WebProxy(Settings.ProxyAddress);
                 }
             }
+            // the descriptions are downloaded through the proxy of the command line
+            XMLHelper.Proxy = proxy;
+            Thread thread = new Thread(XMLHelper.UpdateFileIfNeeded);
+            thread.Start();
             Console.WriteLine("Diagnostic started. Press Ctrl+C to cancel");
 
             _controller = new Controller(Settings.UseProxy, proxy, ControllerResponse);

@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using WSUSDiagAgentConsole;
 using WSUSDiagAgentLib;
@@ -15,13 +16,18 @@ namespace WSUSDiagAgent.Tests
     {
         private static string StartDiagnostic(params string[] args)
         {
+            // the descriptions file counts as downloaded today, so the program asks for no new one
+            return StartDiagnostic(DateTime.Now, args);
+        }
+
+        private static string StartDiagnostic(DateTime descriptionsDate, params string[] args)
+        {
             var output = new StringWriter();
             var console = Console.Out;
             Console.SetOut(output);
             try
             {
-                // the descriptions file counts as downloaded today, so the program asks for no new one
-                XMLHelper.LastUpdatedDate = DateTime.Now;
+                XMLHelper.LastUpdatedDate = descriptionsDate;
                 typeof(ConsoleEngine).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { args });
             }
             finally
@@ -68,6 +74,29 @@ namespace WSUSDiagAgent.Tests
             await serving;
 
             Assert.Equal(4, requests.Count);
+        }
+
+        [Fact]
+        public async Task DescriptionsAreDownloadedThroughTheProxy()
+        {
+            var proxy = new TcpListener(IPAddress.Loopback, 0);
+            proxy.Start();
+            var requests = new List<string>();
+            var serving = Task.Run(() => TestEnvironment.AnswerAsProxy(proxy, requests));
+            TestEnvironment.SetPolicy("http://wsus.example", "http://wsus.example");
+            var yesterday = DateTime.Now.AddDays(-1);
+
+            StartDiagnostic(yesterday, "/proxy-host:http://127.0.0.1:" + ((IPEndPoint)proxy.LocalEndpoint).Port);
+            // the download runs beside the checks
+            for (var wait = 0; wait < 100 && XMLHelper.LastUpdatedDate == yesterday; wait++)
+            {
+                Thread.Sleep(100);
+            }
+            proxy.Stop();
+            await serving;
+            File.Delete(XMLHelper.FilePath);
+
+            Assert.Contains("GET http://downloads.fabrikam.example/Release/Toolset/WsusErrorCodes.xml HTTP/1.1", requests);
         }
 
         [Fact]

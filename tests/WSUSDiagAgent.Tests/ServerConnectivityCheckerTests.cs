@@ -73,6 +73,22 @@ namespace WSUSDiagAgent.Tests
         }
 
         [Fact]
+        public async Task ErrorFromTheProxyIsReportedOncePerFile()
+        {
+            var proxy = new TcpListener(IPAddress.Loopback, 0);
+            proxy.Start();
+            var proxyAddress = "http://127.0.0.1:" + ((IPEndPoint)proxy.LocalEndpoint).Port + "/";
+            var serving = Task.Run(() => TestEnvironment.AnswerAsProxy(proxy, new List<string>(), loginPage: proxyAddress));
+
+            var files = FilesAvailable("http://wsus.example", new WebProxy(proxyAddress)).ServerFilesStates.Properties;
+            proxy.Stop();
+            await serving;
+
+            Assert.Equal(5, files.Count);
+            Assert.All(files.Skip(1), file => Assert.Equal("Error: ProxyAuthenticationRequired", file.Value));
+        }
+
+        [Fact]
         public void CancelStopsTheChecks()
         {
             var controller = new Controller(false, null, (step, state) => { }) { State = RunState.Canceled };

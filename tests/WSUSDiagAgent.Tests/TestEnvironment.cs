@@ -72,9 +72,10 @@ namespace WSUSDiagAgent.Tests
 
         /// <summary>
         /// A proxy that answers each request with an empty 200 and keeps its first line; with credentials, only a request
-        /// that gives them is answered so, and the others get a 407 that asks for them.
+        /// that gives them is answered so, and the others get a 407 that asks for them. With a login page, each request is sent
+        /// there, and the page's own request gets a 407.
         /// </summary>
-        public static void AnswerAsProxy(TcpListener proxy, List<string> requests, string credentials = null)
+        public static void AnswerAsProxy(TcpListener proxy, List<string> requests, string credentials = null, string loginPage = null)
         {
             try
             {
@@ -96,6 +97,10 @@ namespace WSUSDiagAgent.Tests
                             requests.Add(request);
                         }
                         var status = authorized ? "200 OK" : "407 Proxy Authentication Required\r\nProxy-Authenticate: Basic realm=\"proxy\"";
+                        if (loginPage != null)
+                        {
+                            status = request.StartsWith("GET / ") ? "407 Proxy Authentication Required" : "302 Found\r\nLocation: " + loginPage;
+                        }
                         var answer = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + "\r\nContent-Length: 0\r\nConnection: close\r\nProxy-Connection: close\r\n\r\n");
                         stream.Write(answer, 0, answer.Length);
                     }

@@ -33,6 +33,10 @@ namespace WSUSDiagAgent.Tests
         {
             var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
             var served = "<?xml version=\"1.0\" encoding=\"utf-8\"?><CodeValues><Code Key=\"3\" Description=\"Served\" /></CodeValues>";
+            // a partial download is in place, and reading it fails
+            File.WriteAllText(XMLHelper.FilePath, served.Substring(0, 60));
+            XMLHelper.CodeValues.Clear();
+            Assert.Equal("Error description is unavailable", XMLHelper.GetCodeDescription(3));
             File.WriteAllText(Path.Combine(folder, "WsusErrorCodes.xml"), served);
             var port = TestEnvironment.FreePort();
             try
