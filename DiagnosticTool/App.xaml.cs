@@ -325,7 +325,7 @@ namespace WSUSDiagAgent
 
 
             XMLHelper.WebUrl = WSUSDiagAgent.Properties.AppSettings.Default.WebUrl;
-            Thread t = new Thread(XMLHelper.UpdateFileIfNeeded);
+            Thread t = new Thread(XMLHelper.UpdateFileIfNeeded) { IsBackground = true };
             t.Start();
             // call the base class AFTER everything else has been setup and we know that we do not
             // exit early

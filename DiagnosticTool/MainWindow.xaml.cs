@@ -237,8 +237,9 @@ namespace WSUSDiagAgent
 				}
 				else if (textRelation == WebBug.TextRelation.ImageLeftOfText)
 				{
-					tabHeader.Children.Add(label);
+					tabHeader.Orientation = Orientation.Horizontal;
 					tabHeader.Children.Add(image);
+					tabHeader.Children.Add(label);
 				}
 				else if (textRelation == WebBug.TextRelation.ImageAboveText)
 				{
@@ -331,7 +332,7 @@ namespace WSUSDiagAgent
 			this.CloseInternal();
 
 			// send counts if not logged off or shut down
-			if (_closeReason != WinForms.CloseReason.UserClosing)
+			if (_closeReason != WinForms.CloseReason.WindowsShutDown)
 			{
 				WebBug.SendShareCounts();
 			}
@@ -891,7 +892,7 @@ namespace WSUSDiagAgent
 			imgConnectionProgress.Visibility = Visibility.Visible;
 			Export.IsEnabled = false;
 
-			_thread = new Thread(() => _controller.Execute());
+			_thread = new Thread(() => _controller.Execute()) { IsBackground = true };
 			_thread.Start();
 			Logger.Log.Info("Diagnostic thread started");
 		}
